@@ -1,0 +1,40 @@
+namespace AltaDor.Properties
+{
+	[System.Diagnostics.DebuggerNonUserCode]
+	internal class Resources
+	{
+		private static System.Resources.ResourceManager resourceMan;
+		private static System.Globalization.CultureInfo resourceCulture;
+
+		internal Resources()
+		{
+		}
+
+		[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static System.Resources.ResourceManager ResourceManager
+		{
+			get
+			{
+				if (object.ReferenceEquals(resourceMan, null))
+				{
+					System.Resources.ResourceManager manager = new System.Resources.ResourceManager("AltaDor.Properties.Resources", typeof(Resources).Assembly);
+					resourceMan = manager;
+				}
+				return resourceMan;
+			}
+		}
+
+		[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
+		internal static System.Globalization.CultureInfo Culture
+		{
+			get
+			{
+				return resourceCulture;
+			}
+			set
+			{
+				resourceCulture = value;
+			}
+		}
+	}
+}
