@@ -41,6 +41,7 @@ namespace Weather
 		public Form1()
 		{
 			InitializeComponent();
+			this.CreateHandle();
 
 			//read settings.ini file
 			//the location entry must be of the form: location = City, Country
