@@ -73,16 +73,22 @@ namespace DorleTra.Tests
             return Device.Field<Label>(form, "label_LastUpdate").Text;
         }
 
-        [Fact]
-        public void StartReadsTheSavedSettings()
+        // An interval that is not a number of minutes above zero leaves the timer at its 30 minutes, at start and at each tick.
+        [Theory]
+        [InlineData("15", 15)]
+        [InlineData("abc", 30)]
+        [InlineData("0", 30)]
+        public void StartReadsTheSavedSettings(string interval, int minutes)
         {
-            using (Weather.Form1 form = Start("Paris, France", "15"))
+            using (Weather.Form1 form = Start("Paris, France", interval))
             {
                 Assert.Equal("Paris, France", Device.Field<TextBox>(form, "textBox_Location").Text);
-                Assert.Equal("15", Device.Field<TextBox>(form, "textBox_UpdateInterval").Text);
+                Assert.Equal(interval, Device.Field<TextBox>(form, "textBox_UpdateInterval").Text);
                 System.Windows.Forms.Timer timer = Device.Field<System.Windows.Forms.Timer>(form, "timer_Update");
-                Assert.Equal(15 * 60 * 1000, timer.Interval);
+                Assert.Equal(minutes * 60 * 1000, timer.Interval);
                 Assert.True(timer.Enabled);
+                Device.Call(form, "timer_Update_Tick", null, EventArgs.Empty);
+                Assert.Equal(minutes * 60 * 1000, timer.Interval);
             }
         }
 

@@ -61,7 +61,9 @@ namespace Weather
 				{
 					ControlUpdater d = new ControlUpdater(UpdateControl);
 					this.Invoke(d, new object[] { this.textBox_UpdateInterval, settingsLine.Split('=')[1].Trim() });
-					timer_Update.Interval = Convert.ToInt32(textBox_UpdateInterval.Text) * 60 * 1000;
+					int minutes;
+					if (int.TryParse(textBox_UpdateInterval.Text, out minutes) && minutes > 0)
+						timer_Update.Interval = minutes * 60 * 1000;
 				}
 				settingsLine = settingsReader.ReadLine();
 			}
@@ -88,7 +90,9 @@ namespace Weather
 		private void timer_Update_Tick(object sender, EventArgs e)
 		{
 			//set autoupdate interval
-			timer_Update.Interval = Convert.ToInt32(textBox_UpdateInterval.Text) * 60 * 1000;
+			int minutes;
+			if (int.TryParse(textBox_UpdateInterval.Text, out minutes) && minutes > 0)
+				timer_Update.Interval = minutes * 60 * 1000;
 			//update weather
 			UpdateWeather("http://www.accuweather.com/us/" + ParseLocationTextBox() + "/city-weather-forecast.asp");
 			//refresh screen
