@@ -86,13 +86,13 @@ namespace HtcClockWidget
             );
 
             UpdateClock();
-            timer_ClockUpdate_Enble();
+            timer_ClockUpdate_Enable();
             activeApplicationState = new SystemState(SystemProperty.CurrentApplication);
             activeApplicationState.Changed += new ChangeEventHandler(activeApplicationState_Changed);
         }
         
         #region DateTime
-        void timer_ClockUpdate_Enble()
+        void timer_ClockUpdate_Enable()
         {
             this.timer_ClockUpdate.Enabled = true;
             this.clockUpdateCounter = 0;
@@ -131,7 +131,7 @@ namespace HtcClockWidget
             {
                 this.UpdateClock();
                 this.timer_BacklightCheck.Enabled = false;
-                this.timer_ClockUpdate_Enble();
+                this.timer_ClockUpdate_Enable();
             }
         }
 
@@ -155,7 +155,7 @@ namespace HtcClockWidget
             if (activeApp[activeApp.Length - 1] == 27)
             {
                 this.UpdateClock();
-                this.timer_ClockUpdate_Enble();
+                this.timer_ClockUpdate_Enable();
             }
             else
             {
