@@ -39,7 +39,7 @@ namespace HtcClockWidget
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.Form1_Paint);
             this.GotFocus += new System.EventHandler(this.Form1_GotFocus);
             this.AutoScroll = true;
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
+            this.BackColor = System.Drawing.Color.FromArgb(0, 0, 0);
             this.ResumeLayout(false);
 
         }
